@@ -181,6 +181,7 @@ public class BaseGameManager : Singleton<BaseGameManager>
 		{
 			GetItem.Init(Instance, ItemUpEvent);
 		}
+		GetEscapeDoor = transform.GetComponentInChildren<EscapeDoor>(true);
 
 		// Saved state is pushed into the scene objects only after every manager above has been
 		// initialised.

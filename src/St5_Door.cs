@@ -89,12 +89,12 @@ public class St5_Door : MonoBehaviour {
 		}
 		else if (door_index == 2)
         {
-			// Door 2 can move left only while door 1 stays at least one slot behind it; its right
-			// move has no upper limit here.
+			// Door 2 can move left only while door 1 stays at least one slot behind it; it moves
+			// right up to the last slot.
 			if (door_indexs[1] < door_indexs[door_index] - 1 && door_indexs[door_index] != 0 && slideleft >= range){
                 door_indexs[door_index]--;
 			}
-            else if (door_indexs[door_index] > 0 && slideright >= range){
+            else if (door_indexs[door_index] < 3 && slideright >= range){
                 door_indexs[door_index]++;
             }
 			else {
@@ -106,7 +106,7 @@ public class St5_Door : MonoBehaviour {
 			if (door_indexs[0] < door_indexs[door_index] -1 && door_indexs[door_index] != 0 && slideleft >= range){
                 door_indexs[door_index]--;
 			}
-            else if (door_indexs[door_index] > 0 && slideright >= range){
+            else if (door_indexs[door_index] < 3 && slideright >= range){
                 door_indexs[door_index]++;
             }
 			else {

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace EscapeSystem.ObjReference
+{
+    public class ObjReferenceGroup : MonoBehaviour { }
+}

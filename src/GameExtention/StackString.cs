@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace GameExtention
+{
+    public class StackString : Stack<string> { }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace UI
+{
+    public class UICharaSwitchButton : MonoBehaviour { }
+}
