@@ -138,7 +138,7 @@ public static class Host
 
     static IEnumerable<GameObject> Targets()
     {
-        return All(SceneManager.GetActiveScene().name).Where(o => o.tag != "Untagged" && o.GetComponent<Collider2D>() != null && o.GetComponent<Collider2D>().enabled);
+        return All(SceneManager.GetActiveScene().name).Where(o => o.tag != "Untagged" && o.GetComponent<Collider2D>().enabled && Manager.GetInputEvent.IsInView(o));
     }
 
     static IEnumerable<Button> Buttons(bool isitem)

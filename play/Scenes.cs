@@ -187,11 +187,14 @@ public static class Scenes
         St5_Door door = Add<St5_Door>(corridor, "St5_Door");
         Obj(door.transform, "scroll").AddComponent<BoxCollider2D>().transform.position = new Vector3(nextx++, -1f);
         int first = nextx;
+        // Doors 0 and 3 run on the back rail, 1 and 2 on the front one.
         for (int i = 0; i < 4; i++)
         {
             int index = i;
             Obj(door.transform, "targets[" + i + "]").transform.position = new Vector3(first + i, 0f);
-            Tap(door.transform, "doors[" + i + "]", () => door.OnDoorDown(index)).OnRelease.AddListener(door.OnDoorDrelease);
+            BgObjEvent slide = Tap(door.transform, "doors[" + i + "]", () => door.OnDoorDown(index));
+            slide.OnRelease.AddListener(door.OnDoorDrelease);
+            slide.Position = new Vector3(first + i, 0f, i == 1 || i == 2 ? -0.5f : 0f);
         }
         CloseUp("1F廊下の個室アップ");
         Tap(CloseUp("1F廊下の個室誰もいない"), "item.box", stage.OnGetBox);
@@ -236,7 +239,7 @@ public static class Scenes
         Stage07 stage = Stage<Stage07>("パーツ1", "パーツ2", "パーツ", "メモ");
         Transform room = Room("隠し部屋");
         Tap(room, "item.scroll", stage.OnGetSuiton);
-        Clips(Tap(room, "rightvase", stage.OnVase), "water", (Action)(() => stage.VaseAnimaFinish("water")), "fire", (Action)(() => stage.VaseAnimaFinish("fire")));
+        Clips(Tap(Tap(room, "rightvase", stage.OnVase).transform, "vase_anima", coll: false), "water", (Action)(() => stage.VaseAnimaFinish("water")), "fire", (Action)(() => stage.VaseAnimaFinish("fire")));
         Tap(room, "item.parts[0]", () => stage.OnGetParts(0));
         Tap(room, "item.parts[1]", () => stage.OnGetParts(1));
         Tap(room, "smallbox", () => stage.BgUp("小箱"));

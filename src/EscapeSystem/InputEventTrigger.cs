@@ -46,12 +46,20 @@ namespace EscapeSystem
             if (obj is UpObjEvent) { return upscreen.IsUp && !upscreen.IsCollLock; }
 
             BgObjManager bgobj = manager.GetBgObj;
-            if (upscreen.IsUp || bgobj.IsColl || bgobj.IsCollLock) { return false; }
+            return !upscreen.IsUp && !bgobj.IsColl && !bgobj.IsCollLock && IsInView(obj.gameObject);
+        }
+
+        /// <summary>
+        /// Whether the object is in the view shown: the open close-up, else the room.
+        /// </summary>
+        public bool IsInView(GameObject obj)
+        {
             Transform parent = obj.transform;
             while (parent != null && parent.GetComponent<BgObjGroup>() == null) { parent = parent.parent; }
             if (parent == null) { return false; }
             BgObjGroup group = parent.GetComponent<BgObjGroup>();
-            return bgobj.NowBgUp != null ? group == bgobj.NowBgUp : group.location != "アップ";
+            BgObjGroup nowbgup = manager.GetBgObj.NowBgUp;
+            return nowbgup != null ? group == nowbgup : group.location != "アップ";
         }
     }
 }

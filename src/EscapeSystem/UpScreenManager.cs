@@ -7,8 +7,8 @@ namespace EscapeSystem
 {
     /// <summary>
     /// The up objects over the scene, one child a tag (an item, or a tool's "…(忍具)" scroll); one
-    /// shows at a time. While one shows it holds the views' blocker; on closing it hands it back
-    /// in the lock state.
+    /// shows at a time. While one shows it holds the views' blocker; on closing it hands it and
+    /// the close-up's close button back in the lock state.
     /// </summary>
     public class UpScreenManager : MonoBehaviour
     {
@@ -62,6 +62,7 @@ namespace EscapeSystem
             GetUpObjTag = string.Empty;
             manager.GetBgObj.IsColl = IsCollLock;
             manager.GetToolBar.Bottombar.UpClose.IsActive = false;
+            if (manager.IsBgUp) { manager.GetToolBar.Bottombar.BgUpClose.IsActive = !IsCollLock; }
             manager.UpToBgUpSwicth(false);
             if (OnAllClose != null) { OnAllClose(); }
         }
