@@ -79,6 +79,7 @@ namespace EscapeSystem
         public void RemoveUpObj(params string[] upobjtags)
         {
             if (IsUp && upobjtags.Contains(GetUpObjTag)) { Close(); }
+            foreach (string upobjtag in upobjtags) { Destroy(GetUpObj(upobjtag)); }
         }
 
         public IEnumerator IDestroy()
