@@ -137,7 +137,7 @@ public class StageTests
     public void HintMenuTutorialAndPause()
     {
         BaseGameManager manager = Start(4);
-        Assert.Contains("盤の12、13、14番目", Run("press hint_button"));
+        Assert.Contains("盤の11、12、13の目", Run("press hint_button"));
         Assert.False(manager.GetToolBar.Bottombar.gameObject.activeSelf);
         Assert.StartsWith("no tappable", Run("tap mouse"));
         Assert.Contains("mouse@", Run("press hint_close"));
