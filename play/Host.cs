@@ -73,7 +73,8 @@ public static class Host
         string command = words.Length > 0 ? words[0] : string.Empty;
         string name = words.Length > 1 ? words[words.Length - 1] : string.Empty;
         float number = 0f;
-        string numberword = words.Length > (command == "swipe" ? 2 : 1) ? words[command == "swipe" ? 2 : 1] : string.Empty;
+        int numberat = command == "swipe" ? 2 : 1;
+        string numberword = words.Length > numberat ? words[numberat] : string.Empty;
         bool isnumber = float.TryParse(numberword, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
         switch (command + "/" + words.Length)
         {

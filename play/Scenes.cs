@@ -65,16 +65,10 @@ public static class Scenes
         obj.transform.position = new Vector3(nextx++, 0f);
         obj.AddComponent<SpriteRenderer>().enabled = render;
         obj.AddComponent<BoxCollider2D>().enabled = coll;
-        BgObjEvent ev = IsUnder<UpScreenManager>(parent) ? obj.AddComponent<UpObjEvent>() : obj.AddComponent<BgObjEvent>();
+        BgObjEvent ev = parent.GetComponentInParent<UpScreenManager>() != null ? obj.AddComponent<UpObjEvent>() : obj.AddComponent<BgObjEvent>();
         if (press != null) { ev.OnPress.AddListener(press); }
         if (targets.Contains(name)) { obj.tag = "Target"; }
         return ev;
-    }
-
-    static bool IsUnder<T>(Transform t) where T : Component
-    {
-        for (; t != null; t = t.parent) { if (t.GetComponent<T>() != null) { return true; } }
-        return false;
     }
 
     /// <summary>

@@ -54,10 +54,8 @@ namespace EscapeSystem
         /// </summary>
         public bool IsInView(GameObject obj)
         {
-            Transform parent = obj.transform;
-            while (parent != null && parent.GetComponent<BgObjGroup>() == null) { parent = parent.parent; }
-            if (parent == null) { return false; }
-            BgObjGroup group = parent.GetComponent<BgObjGroup>();
+            BgObjGroup group = obj.transform.GetComponentInParent<BgObjGroup>();
+            if (group == null) { return false; }
             BgObjGroup nowbgup = manager.GetBgObj.NowBgUp;
             return nowbgup != null ? group == nowbgup : group.location != "アップ";
         }
