@@ -84,14 +84,18 @@ public static class Host
                 if (obj == null || (command == "swipe" && !isnumber)) { return "no tappable " + words[1] + " in view"; }
                 Pointer(obj.Position, obj.Position + new Vector3(command == "swipe" ? number : 0f, 0f));
                 break;
+            case "tool/2":
             case "drag/3":
                 DragDropNingu tool = Manager.Ningu.GetComponentsInChildren<DragDropNingu>().FirstOrDefault(t => isnumber && t.Index == (int)number);
-                GameObject target = Targets().FirstOrDefault(o => o.name == name);
-                if (tool == null || target == null) { return "no tool " + words[1] + " or no target " + name + " in view"; }
+                GameObject target = command == "tool" ? (tool != null ? tool.gameObject : null) : Targets().FirstOrDefault(o => o.name == name);
+                if (tool == null || target == null || IsLocked(Manager)) { return "no tool " + words[1] + (command == "drag" ? " or no target " + name + " in view" : " to press"); }
                 tool.OnPointerDown();
                 Engine.Step(frame);
-                tool.OnDrag(target.transform.position);
-                Engine.Step(frame);
+                if (command == "drag")
+                {
+                    tool.OnDrag(target.transform.position);
+                    Engine.Step(frame);
+                }
                 tool.OnPointerUp(target.transform.position);
                 break;
             case "item/2":
@@ -148,6 +152,14 @@ public static class Host
         return objs.Select(o => o.GetComponent<Button>()).Where(b => b != null && b.interactable);
     }
 
+    /// <summary>
+    /// Input is locked: by an event, the hint, the menu or the escape door.
+    /// </summary>
+    static bool IsLocked(BaseGameManager manager)
+    {
+        return manager.Ningu.IsLock || manager.GetUpScreen.IsCollLock || manager.GetBgObj.IsCollLock;
+    }
+
     public static string Screen()
     {
         BaseGameManager manager = Manager;
@@ -164,8 +176,10 @@ public static class Host
         screen.Append("items: ").AppendLine(string.Join(" ", manager.GetItem.GetItems.Select(i => i.tag + "(" + i.itemname + ")")));
         screen.Append("tools: ").AppendLine(string.Join(" ", manager.Ningu.GetComponentsInChildren<DragDropNingu>().Select(t => t.Index + ":" + t.name)));
         screen.Append("tap: ").AppendLine(string.Join(" ", Tappable().Select(o => o.name + "@" + o.Position.x + (o.GetComponent<Text>() != null ? "=" + o.GetComponent<Text>().text : string.Empty))));
+        screen.Append("ads: ").Append(string.Join(" ", AdManager.Instance.Shown)).Append(" | interstitials: ").Append(AdInterstitial.Instance.ShowCount);
+        screen.AppendLine(AudioController.IsAllPaused ? " | sound: paused" : string.Empty);
         screen.Append("buttons: ").Append(string.Join(" ", Buttons(false).Select(b => b.gameObject.name)));
-        if (manager.GetUpScreen.IsCollLock || manager.GetBgObj.IsCollLock) { screen.AppendLine().Append("locked"); }
+        if (IsLocked(manager)) { screen.AppendLine().Append("locked"); }
         return screen.ToString();
     }
 }

@@ -103,8 +103,8 @@ public class StageTests
         Assert.False(Session.GetBool("パーツ1") || Session.GetBool("パーツ2"));
 
         Run("press UpClose");
-        manager.Ningu.GetComponentsInChildren<DragDropNingu>()[0].OnPointerDown();
-        Assert.Equal("口寄せ(忍具)", manager.GetUpScreen.GetUpObjTag);
+        Assert.Contains("up: 口寄せ(忍具)", Run("tool 0"));
+        Assert.DoesNotContain("up:", Run("press UpClose"));
         Assert.StartsWith("no tool 4", Run("drag 4 rightvase"));
     }
 
@@ -116,7 +116,7 @@ public class StageTests
         Assert.EndsWith("buttons: next\nlocked", Run("tap item.scroll").Replace("\r", string.Empty));
         Assert.StartsWith("no tappable", Run("tap rightvase"));
         Assert.StartsWith("no item", Run("item パーツ1"));
-        Assert.True(manager.Ningu.IsLock);
+        Assert.StartsWith("no tool 0", Run("tool 0"));
 
         Assert.Contains("buttons: Home hint_button back", Run("press next"));
         Assert.False(manager.Ningu.IsLock);
@@ -147,17 +147,13 @@ public class StageTests
         Assert.False(manager.GetMenu.IsActive);
         Assert.Contains("mouse@", Run("press tutorial_close"));
 
-        AdInterstitial ads = AdInterstitial.Instance;
-        Run("pause");
-        Assert.True(AudioController.IsAllPaused && AudioController.IsMusicPaused);
-        Run("resume");
-        Assert.False(AudioController.IsAllPaused);
-        Assert.Equal(1, ads.ShowCount);
+        Assert.Contains("interstitials: 0 | sound: paused\n", Run("pause").Replace("\r", string.Empty));
+        Assert.True(AudioController.IsMusicPaused);
+        Assert.Contains("ads: 上段バナー 下段バナー | interstitials: 1\n", Run("resume").Replace("\r", string.Empty));
 
         Run("press hint_button", "pause");
         AdInterstitial.IsExclusion = true;
-        Run("resume");
-        Assert.Equal(1, ads.ShowCount);
+        Assert.Contains("interstitials: 1\n", Run("resume").Replace("\r", string.Empty));
         Assert.False(AdInterstitial.IsExclusion);
     }
 
