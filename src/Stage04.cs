@@ -518,7 +518,7 @@ public class Stage04 : BaseGameManager
     {
         AudioObject audio = AudioController.Play("lock_open");
         // Waits for the whole unlock sound before the dialogue.
-        yield return CoroutineCommon.Wait(audio.clipLength);
+        yield return CoroutineCommon.Wait(audio != null ? audio.clipLength : 0.5f);
 
 		//ドア開けるのセリフ会話
 		yield return stagebehavior.IInputSerif();

@@ -266,9 +266,8 @@ public class Stage05 : BaseGameManager
     {
 		if (item.bg03_scroll.IsActive && !Session.GetBool("st5_kutiyose_use"))
         {
-			// The first line plays only while the scroll is found but not taken; otherwise the
-			// later line plays.
-			var tag = (!Session.GetBool("st5_scroll") && stagebehavior.IsKatonFind) ? "鳥" : "鳥巻物見つけた後";
+			// The first line plays until the scroll is taken or found; then the later line plays.
+			var tag = (!Session.GetBool("st5_scroll") && !stagebehavior.IsKatonFind) ? "鳥" : "鳥巻物見つけた後";
 			TextWindowShow_Stage(tag);
 		}
     }
@@ -486,7 +485,7 @@ public class Stage05 : BaseGameManager
         yield return CoroutineCommon.Wait(.5f);
         boxs[1].IsActive = true;
         var audio = AudioController.Play("lock_open");
-        yield return CoroutineCommon.Wait(audio.clipLength);
+        yield return CoroutineCommon.Wait((audio != null) ? audio.clipLength : .5f);
 
 		yield return stagebehavior.IInputSerif();
 		EventLock(true, true);

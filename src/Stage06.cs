@@ -489,8 +489,7 @@ public class Stage06 : BaseGameManager {
 
 		var audio = AudioController.Play("lock_open");
 
-		// The clip is used without a null check here, unlike the wind and fire paths.
-		yield return CoroutineCommon.Wait(audio.clipLength);
+		yield return CoroutineCommon.Wait(audio != null ? audio.clipLength : 0.5f);
 
 		// 入力時のセリフ.
 		yield return stagebehavior.IInputSerif();

@@ -501,8 +501,7 @@ public class Stage07 : BaseGameManager {
 
 		var audio = AudioController.Play("lock_open");
 
-		// Uses clipLength without a null check.
-		yield return CoroutineCommon.Wait(audio.clipLength);
+		yield return CoroutineCommon.Wait(audio != null ? audio.clipLength : 0.5f);
 
 		// 参照画像出現時のセリフ.
 		yield return stagebehavior.IInputSerif();

@@ -58,8 +58,9 @@ public class StageTests
         manager.BgMove("1Fの廊下", "1Fの廊下");
         Func<int, float> x = door => manager.GetComponentsInChildren<BgObjEvent>().First(o => o.name == "doors[" + door + "]").Position.x - manager.GetComponentsInChildren<BgObjEvent>().First(o => o.name == "doors[0]").Position.x;
 
-        Assert.All(new[] { "swipe doors[2] 1", "swipe doors[2] 1", "swipe doors[1] 1", "swipe doors[1] 1", "swipe doors[0] -1" }, swipe => Assert.StartsWith("room", Run(swipe)));
+        Assert.All(new[] { "swipe doors[3] 1", "swipe doors[2] 1", "swipe doors[2] 1", "swipe doors[1] 1", "swipe doors[1] 1", "swipe doors[0] -1" }, swipe => Assert.StartsWith("room", Run(swipe)));
         Assert.Equal(3f, x(2));
+        Assert.Equal(3f, x(3));
         Assert.Equal(2f, x(1));
         Run("swipe doors[1] -1");
         Assert.Equal(1f, x(1));
@@ -158,7 +159,14 @@ public class StageTests
     }
 
     [Fact]
-    public void GoBoardOpensOnSlots11To13InAnyOrderAndGivesBackTheLastStone()
+    public void BirdLooksAtTheScrollUntilItIsFound()
+    {
+        Start(5);
+        Assert.Contains("鳥が巻物を見ている。", Run("tap bg06_bird"));
+    }
+
+    [Fact]
+    public void GoBoardOpensOnSlots11To13InAnyOrderGivesBackTheLastStoneAndItsKeyOpensTheDoorLock()
     {
         BaseGameManager manager = Start(4);
         foreach (string stone in new[] { "碁石1", "碁石2", "碁石3" }) { manager.GetItem.ItemGet("item_4_go", stone, false); }
@@ -169,6 +177,8 @@ public class StageTests
         Run("tap stones[1]", "tap stones[2]", "tap stones[0]");
         Assert.Contains("items: 碁石3(item_4_go) 碁石2(item_4_go) 碁石1(item_4_go)\n", Run("wait 1").Replace("\r", string.Empty));
         Assert.Contains("item.key@", Run("tap stones[13]", "tap stones[11]", "tap stones[12]"));
+        AudioController.Reset();
+        Assert.Contains("buttons: next", Run("tap item.key", "press UpClose", "tap door_lock"));
     }
 
     [Theory]
@@ -178,6 +188,7 @@ public class StageTests
     public void LocksOpenOnTheirAnswerAlone(int stage, string closeup, string dials)
     {
         BaseGameManager manager = Start(stage);
+        AudioController.Reset();
         manager.BgUp(closeup);
         string[] taps = dials.Split(' ').Select(dial => "tap dials[" + dial + "]").ToArray();
         Assert.All(taps.Take(taps.Length - 1), tap => Assert.DoesNotContain("locked", Run(tap)));
