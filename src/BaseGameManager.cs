@@ -765,7 +765,7 @@ public class BaseGameManager : Singleton<BaseGameManager>
     /// Hides the background close-up while a close-up screen is on top (isupshow true) and re-shows
     /// it afterwards. The frame is kept opposite to isupshow.
     /// </summary>
-    public void UpToBgUpSwicth(bool isupshow)
+    public void UpToBgUpSwitch(bool isupshow)
     {
         if (nowbgup != null)
         {
@@ -792,12 +792,12 @@ public class BaseGameManager : Singleton<BaseGameManager>
 		EventLock(false, true);
 	}
 
-	protected void GetItemSeif(string savetag)
+	protected void GetItemSerif(string savetag)
 	{
-		GetItemSeif(savetag, null);
+		GetItemSerif(savetag, null);
 	}
 
-	protected void GetItemSeif(string savetag, string calltag)
+	protected void GetItemSerif(string savetag, string calltag)
 	{
 		// The savetag flag makes the item line appear only the first time. Without a calltag, a
 		// random common line is used instead of a stage one.

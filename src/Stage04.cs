@@ -341,13 +341,13 @@ public class Stage04 : BaseGameManager
     /// <summary>
     /// Called by animation events named after the clip that finished.
     /// </summary>
-    public void ArrowAnimaFinish(string finishatg)
+    public void ArrowAnimaFinish(string finishtag)
     {
-        if (finishatg == "move_down")
+        if (finishtag == "move_down")
         {
             StartCoroutine(IArrowMoveDownFinish());
         }
-        else if (finishatg == "move_up")
+        else if (finishtag == "move_up")
         {
             StartCoroutine(IArrowMoveUpFinish());
         }

@@ -170,7 +170,7 @@ public class Stage05 : BaseGameManager
             {
                 Session.SetBool("st5_syouji_ok", true);
                 EventLock(true, true);
-                StartCoroutine(IShyoujiEvent());
+                StartCoroutine(ISyoujiEvent());
             }
         }
     }
@@ -300,7 +300,7 @@ public class Stage05 : BaseGameManager
         EventLock(false, true);
     }
 
-    private IEnumerator IShyoujiEvent()
+    private IEnumerator ISyoujiEvent()
     {
         yield return CoroutineCommon.Wait(.5f);
         stagebehavior.OnBgUpShow("1F廊下の個室アップ");

@@ -274,9 +274,9 @@ public class Stage07 : BaseGameManager {
 	/// <summary>
 	/// After water, the dialogue runs and input is released; after fire, input is released at once.
 	/// </summary>
-	IEnumerator IVaseAnimaFinish(bool iswatwer)
+	IEnumerator IVaseAnimaFinish(bool iswater)
 	{
-		if(iswatwer)
+		if(iswater)
 		{
 			AudioController.Stop("water", 0.2f);
 			yield return TextWindowEventShow_Stage("水瓶に水遁");

@@ -51,7 +51,7 @@ namespace EscapeSystem
             manager.GetBgObj.IsColl = true;
             manager.GetToolBar.Bottombar.UpClose.IsActive = true;
             if (OnShow != null) { OnShow(); }
-            if (isbghide) { manager.UpToBgUpSwicth(true); }
+            if (isbghide) { manager.UpToBgUpSwitch(true); }
         }
 
         public void Close()
@@ -63,7 +63,7 @@ namespace EscapeSystem
             manager.GetBgObj.IsColl = IsCollLock;
             manager.GetToolBar.Bottombar.UpClose.IsActive = false;
             if (manager.IsBgUp) { manager.GetToolBar.Bottombar.BgUpClose.IsActive = !IsCollLock; }
-            manager.UpToBgUpSwicth(false);
+            manager.UpToBgUpSwitch(false);
             if (OnAllClose != null) { OnAllClose(); }
         }
 
