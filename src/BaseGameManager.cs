@@ -858,15 +858,15 @@ public class BaseGameManager : Singleton<BaseGameManager>
 
     protected virtual void OnNinguPress(DragDropNingu item)
     {
-        // Tool indices map to close-ups out of numeric order. An index above 6 opens nothing but
-        // still reaches ItemUpEvent.
-        if (item.Index == 0) { GetUpScreen.Show(false, "口寄せ(忍具)"); }
-        else if (item.Index == 1) { GetUpScreen.Show(false, "木遁(忍具)"); }
-        else if (item.Index == 5) { GetUpScreen.Show(false, "手裏剣(忍具)"); }
-        else if (item.Index == 6) { GetUpScreen.Show(false, "忍者刀(忍具)"); }
-        else if (item.Index == 4) { GetUpScreen.Show(false, "水遁(忍具)"); }
-        else if (item.Index == 2) { GetUpScreen.Show(false, "火遁(忍具)"); }
-        else if (item.Index == 3) { GetUpScreen.Show(false, "風遁(忍具)"); }
+        // Each tool opens its own scroll. An index past the last tool opens nothing but still
+        // reaches ItemUpEvent.
+        if (item.IsIndexCheck(UINingu.Index.口寄せ)) { GetUpScreen.Show(false, "口寄せ(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.木遁)) { GetUpScreen.Show(false, "木遁(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.手裏剣)) { GetUpScreen.Show(false, "手裏剣(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.忍者刀)) { GetUpScreen.Show(false, "忍者刀(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.水遁)) { GetUpScreen.Show(false, "水遁(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.火遁)) { GetUpScreen.Show(false, "火遁(忍具)"); }
+        else if (item.IsIndexCheck(UINingu.Index.風遁)) { GetUpScreen.Show(false, "風遁(忍具)"); }
         ItemUpEvent(PublicMethod.StringBuild("忍具", item.Index));
     }
 

@@ -177,13 +177,13 @@ public class Stage04 : BaseGameManager
 
         stagebehavior.ScrollMove(hitobj, item);
 
-        if (item.Index == 1)
+        if (item.IsIndexCheck(UINingu.Index.木遁))
         {
-            // Tool 1 counts only on the lower scroll, once the wall is open and the bow and arrow
+            // 木遁 counts only on the lower scroll, once the wall is open and the bow and arrow
             // are gone.
             item.IsUse = hitobj.name == "up_2_scroll_02" && stagebehavior.IsMokutonOpen && !this.item.bow_aroow.IsActive;
         }
-        else if (item.Index == 0)
+        else if (item.IsIndexCheck(UINingu.Index.口寄せ))
         {
             item.IsUse = hitobj.name == "up_1_mouse_2";
         }
@@ -195,7 +195,7 @@ public class Stage04 : BaseGameManager
         stagebehavior.ScrollRelease(hitobj, item);
         if (item.IsUse)
         {
-            if (item.Index == 1)
+            if (item.IsIndexCheck(UINingu.Index.木遁))
             {
                 if (hitobj.name == "up_2_scroll_02")
                 {
@@ -211,7 +211,7 @@ public class Stage04 : BaseGameManager
                     }
                 }
             }
-            else if (item.Index == 0)
+            else if (item.IsIndexCheck(UINingu.Index.口寄せ))
             {
                 if (hitobj.name == "up_1_mouse_2")
                 {

@@ -210,7 +210,7 @@ public class Stage05 : BaseGameManager
         stagebehavior.ScrollRelease(hitobj, item);
 
         //5忍刀・手裏剣の使用
-        if (item.Index == 5 || item.Index == 6)
+        if (item.IsIndexCheck(UINingu.Index.手裏剣) || item.IsIndexCheck(UINingu.Index.忍者刀))
         {
             if (hitobj.name == "up_5_hanging_scroll_01")
             {
@@ -221,7 +221,7 @@ public class Stage05 : BaseGameManager
             }
         }
         //2火遁の使用
-        else if (item.Index == 2)
+        else if (item.IsIndexCheck(UINingu.Index.火遁))
         {
             if (hitobj.name == "up_5_fire")
             {
@@ -232,7 +232,7 @@ public class Stage05 : BaseGameManager
             }
         }
         //0口寄せの使用
-        else if (item.Index == 0)
+        else if (item.IsIndexCheck(UINingu.Index.口寄せ))
         {
             if (hitobj.name == "bg06_bird")
             {

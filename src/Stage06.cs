@@ -261,12 +261,12 @@ public class Stage06 : BaseGameManager {
 	#region BgObjEvent.
 
 	/// <summary>
-	/// Index 3 of Ningu decides which ceiling line is shown.
+	/// Whether 風遁 is held decides which ceiling line is shown.
 	/// </summary>
 	public void OnCeil()
 	{
 		// 風遁ゲット済.
-		if(Ningu[3])
+		if(Ningu[(int)UINingu.Index.風遁])
 		{
 			TextWindowShow_Stage("天井");
 		}

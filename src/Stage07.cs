@@ -318,8 +318,8 @@ public class Stage07 : BaseGameManager {
 	#region BgObjEvent.
 
 	/// <summary>
-	/// Flag checks run in priority order: the memo is checked first, then Ningu index 4, then the
-	/// first visit.
+	/// Flag checks run in priority order: the memo is checked first, then whether 水遁 is held,
+	/// then the first visit.
 	/// </summary>
 	public void OnVase()
 	{
@@ -332,8 +332,8 @@ public class Stage07 : BaseGameManager {
 				StartCoroutine(IMemoWet());
 			}
 		}
-		// 風遁ゲット済.
-		else if(Ningu[4])
+		// 水遁ゲット済.
+		else if(Ningu[(int)UINingu.Index.水遁])
 		{
 			if(!Session.GetBool("st7_suiton"))
 			{
