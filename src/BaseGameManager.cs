@@ -337,9 +337,6 @@ public class BaseGameManager : Singleton<BaseGameManager>
 	//指定ステージへ移動する
     IEnumerator IBgMove(int nowbgid)
     {
-		// sessiontag is built here but not read in this method.
-		string sessiontag = PublicMethod.StringBuild("移動量_", GetBgObj.GetStageTag(nowbgid));
-
         EventLock(true, true);   
 
 		CameraFade.IsLoadingTextShow = false;
@@ -549,7 +546,7 @@ public class BaseGameManager : Singleton<BaseGameManager>
         }
     }
 
-    public System.Collections.IEnumerator IDustClean()
+    public IEnumerator IDustClean()
     {
         // IsCleared is set first so the banner swaps in BgUp and BgUpClose are skipped from here
         // on.
@@ -566,7 +563,7 @@ public class BaseGameManager : Singleton<BaseGameManager>
         yield return null;
     }
 
-    public System.Collections.IEnumerator IDustClean(System.Action action)
+    public IEnumerator IDustClean(System.Action action)
     {
         yield return IDustClean();
         yield return null;
@@ -833,21 +830,18 @@ public class BaseGameManager : Singleton<BaseGameManager>
     public bool IsBackHide(string stagetag)
     {
         // The back button is shown only on the five listed backgrounds. Every other tag hides it.
-        bool ishide = stagetag != "1Fの廊下" && stagetag != "2Fの廊下" && stagetag != "倉庫" && stagetag != "大広間" && stagetag != "隠し部屋";
-        return ishide;
+        return stagetag != "1Fの廊下" && stagetag != "2Fの廊下" && stagetag != "倉庫" && stagetag != "大広間" && stagetag != "隠し部屋";
     }
 
     public bool IsLeftArrowHide(string stagetag)
     {
-        bool ishide = stagetag != "地下の廊下";
-        return ishide;
+        return stagetag != "地下の廊下";
     }
 
     public bool IsRightArrowHide(string stagetag)
     {
         // The right arrow is always hidden, whatever the tag.
-        bool ishide = true;
-        return ishide;
+        return true;
     }
 
     public void ArrowButtonSwitch()
